@@ -1,0 +1,45 @@
+// Stand-in for the Windows WMI classes that Program calls, since Mono's System.Management throws
+// NotImplementedException. The registered instances of a WMI class are the lines of
+// <className>.txt in the working directory, one instance's Name per line.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace System.Management
+{
+    public class SelectQuery
+    {
+        public SelectQuery(string className, string condition)
+        {
+            ClassName = className;
+            Condition = condition;
+        }
+
+        public string ClassName { get; }
+
+        public string Condition { get; }
+    }
+
+    public class ManagementObjectSearcher
+    {
+        private readonly SelectQuery query;
+
+        public ManagementObjectSearcher(SelectQuery query)
+        {
+            this.query = query;
+        }
+
+        public List<string> Get()
+        {
+            var file = query.ClassName + ".txt";
+            if (!File.Exists(file))
+            {
+                return new List<string>();
+            }
+
+            // The condition has the form Name = 'X', so the quoted value is the Name to match.
+            var name = query.Condition.Split('\'')[1];
+            return File.ReadAllLines(file).Where(line => line == name).ToList();
+        }
+    }
+}

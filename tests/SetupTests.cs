@@ -1,0 +1,44 @@
+using System.Diagnostics;
+using System.IO;
+
+using Xunit;
+
+namespace QUALARA.Tools.USB.Setup.Tests
+{
+    // Runs the built Setup.exe as a user would, in a fresh working directory.
+    public class SetupTests
+    {
+        private static readonly string Bin = System.AppDomain.CurrentDomain.BaseDirectory;
+
+        private readonly string Dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+
+        // The exit code is read as a byte, since -1 arrives as 255 on Linux.
+        private (int, string) Run()
+        {
+            var process = Process.Start(new ProcessStartInfo(Path.Combine(Bin, "Setup.exe"))
+            {
+                WorkingDirectory = Dir,
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            var log = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return (process.ExitCode & 255, log);
+        }
+
+        [Fact]
+        public void FailsWhenInstallerIsMissingOrFails()
+        {
+            var (code, log) = Run();
+            Assert.Equal(255, code);
+            Assert.Contains("Error installing driver version 2.70.10: ", log);
+
+            var installer = Path.Combine(Dir, "install.exe");
+            File.WriteAllText(installer, "#!/bin/sh\nexit 3\n");
+            Process.Start("chmod", $"+x \"{installer}\"").WaitForExit();
+            (code, log) = Run();
+            Assert.Equal(255, code);
+            Assert.Contains("Driver installation exit code: 3", log);
+        }
+    }
+}
