@@ -40,5 +40,32 @@ namespace QUALARA.Tools.USB.Setup.Tests
             Assert.Equal(255, code);
             Assert.Contains("Driver installation exit code: 3", log);
         }
+
+        [Fact]
+        public void InstallsDriverThenSkipsInstaller()
+        {
+            File.Copy(Path.Combine(Bin, "install.exe"), Path.Combine(Dir, "install.exe"));
+            var (code, log) = Run();
+            Assert.Equal(0, code);
+            Assert.Contains("Installed driver version 2.70.10", log);
+
+            (code, log) = Run();
+            Assert.Equal(0, code);
+            Assert.Contains("Found driver version 2.70.10", log);
+            Assert.Contains("Already installed driver version 2.70.10 or greater", log);
+            Assert.DoesNotContain("Installing", log);
+        }
+
+        [Fact]
+        public void InstallsOverOlderDriver()
+        {
+            File.Copy(Path.Combine(Bin, "install.exe"), Path.Combine(Dir, "install.exe"));
+            File.WriteAllText(Path.Combine(Dir, "Win32_SystemDriver.txt"), "FTDIBUS\n");
+            File.Copy(Path.Combine(Bin, "Setup.exe"), Path.Combine(Dir, @"C:\Program Files\LORVENEXUsbComDriver\USBBulk\USBBulk.sys"));
+            var (code, log) = Run();
+            Assert.Equal(0, code);
+            Assert.Contains("Found driver version 1.0.0", log);
+            Assert.Contains("Installed driver version 2.70.10", log);
+        }
     }
 }
