@@ -73,16 +73,18 @@ namespace QUALARA.Tools.USB.Setup
         {
             Logger.Info($"Checking for driver version {driverVersionToInstall}");
 
-            var result = new ManagementObjectSearcher(
+            using (var result = new ManagementObjectSearcher(
                 new SelectQuery(
                     "Win32_SystemDriver",
-                    "Name = 'FTDIBUS'"));
-
-            // When no FTDIBUS system driver is registered, the files are not checked and the
-            // installer always runs, even if a driver file exists on disk.
-            if (result.Get().Count == 0)
+                    "Name = 'FTDIBUS'")))
+            using (var drivers = result.Get())
             {
-                return false;
+                // When no FTDIBUS system driver is registered, the files are not checked and the
+                // installer always runs, even if a driver file exists on disk.
+                if (drivers.Count == 0)
+                {
+                    return false;
+                }
             }
 
             // Any one of the three paths holding a new enough file is enough; they are checked in

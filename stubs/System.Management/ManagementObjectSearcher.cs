@@ -20,7 +20,7 @@ namespace System.Management
         public string Condition { get; }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : ComponentModel.Component
     {
         private readonly SelectQuery query;
 
@@ -29,17 +29,25 @@ namespace System.Management
             this.query = query;
         }
 
-        public List<string> Get()
+        public ManagementObjectCollection Get()
         {
             var file = query.ClassName + ".txt";
-            if (!File.Exists(file))
+            var instances = new ManagementObjectCollection();
+            if (File.Exists(file))
             {
-                return new List<string>();
+                // The condition has the form Name = 'X', so the quoted value is the Name to match.
+                var name = query.Condition.Split('\'')[1];
+                instances.AddRange(File.ReadAllLines(file).Where(line => line == name));
             }
 
-            // The condition has the form Name = 'X', so the quoted value is the Name to match.
-            var name = query.Condition.Split('\'')[1];
-            return File.ReadAllLines(file).Where(line => line == name).ToList();
+            return instances;
+        }
+    }
+
+    public class ManagementObjectCollection : List<string>, IDisposable
+    {
+        public void Dispose()
+        {
         }
     }
 }
