@@ -73,11 +73,11 @@ namespace QUALARA.Tools.USB.Setup
         {
             Logger.Info($"Checking for driver version {driverVersionToInstall}");
 
-            using (var result = new ManagementObjectSearcher(
+            using (var searcher = new ManagementObjectSearcher(
                 new SelectQuery(
                     "Win32_SystemDriver",
                     "Name = 'FTDIBUS'")))
-            using (var drivers = result.Get())
+            using (var drivers = searcher.Get())
             {
                 // When no FTDIBUS system driver is registered, the files are not checked and the
                 // installer always runs, even if a driver file exists on disk.

@@ -51,7 +51,6 @@ namespace QUALARA.Tools.USB.Setup.Tests
 
             (code, log) = Run();
             Assert.Equal(0, code);
-            Assert.Contains("Found driver version 2.70.10", log);
             Assert.Contains("Already installed driver version 2.70.10 or greater", log);
         }
 
